@@ -113,7 +113,8 @@ namespace SimpleDosimeter
                     double num = 0.0;
                     sw.WriteLine("時間 [ms],線量 [mGy],線量率 [mGy/s],照射時間 [ms],パルス数");
                     // Before wrapping, output starts at slot 0. After wrapping, dataCount -
-                    // capacity is the next write slot, which holds the oldest sample.
+                    // capacity is the next write slot, which holds the oldest sample. In 10-sample
+                    // mode each row reads the last sample of its group of 10, the reading itself.
                     if (dataCount < data.GetLength(1))
                     {
                         index = 0;
@@ -145,6 +146,7 @@ namespace SimpleDosimeter
                         int i = index % data.GetLength(1);
                         if (dataSize > 100)
                         {
+                            i = (index + 9) % data.GetLength(1);
                             // Columns are dose then rate, the reverse of the storage order in
                             // data[0] and data[1].
                             sw.WriteLine(num.ToString("F0") + "," + data[1, i].ToString("F3") + "," + data[0, i].ToString("F3") + "," + data[2, i].ToString("F0") + "," + data[3, i].ToString("F0"));

@@ -114,7 +114,7 @@ namespace SimpleDosimeter
 
 		private void MainFormSizeChanged(object sender, EventArgs e)
 		{
-			drawWave.DrawPictureBox();
+			drawWave?.DrawPictureBox();
 		}
 
 		private void ToolStripMenuItemSaveAsClick(object sender, EventArgs e)
