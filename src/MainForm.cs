@@ -592,7 +592,9 @@ namespace SimpleDosimeter
 					{
 						serialPort.PortName = portName[i];
 						serialPort.Open();
-						backgroundWorker.RunWorkerAsync();
+						// Started from the UI thread, so that ReportProgress raises the handler
+						// there rather than on pool threads.
+						BeginInvoke((Action)(() => { backgroundWorker.RunWorkerAsync(); }));
 						// This can run on the timer thread, so the title is set through
 						// BeginInvoke.
 						BeginInvoke((Action)(() => { Text = portName[i] + " - " + deviceName[i]; }));
