@@ -114,7 +114,7 @@ namespace SimpleDosimeter
                     sw.WriteLine("時間 [ms],線量 [mGy],線量率 [mGy/s],照射時間 [ms],パルス数");
                     // Before wrapping, output starts at slot 0. After wrapping, dataCount -
                     // capacity is the next write slot, which holds the oldest sample. In 10-sample
-                    // mode each row reads the last sample of its group of 10, the reading itself.
+                    // mode each row reads the last of its 10 samples, 9 slots on: the reading.
                     if (dataCount < data.GetLength(1))
                     {
                         index = 0;
