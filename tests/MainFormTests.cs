@@ -6,7 +6,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -156,9 +155,11 @@ namespace SimpleDosimeter.Tests
                 Get<Configuration>(form, "configuration").deviceName = "Meter B";
                 var handle = form.Handle;
                 var worker = Get<BackgroundWorker>(form, "backgroundWorker");
-                // The tick comes on a pool thread; the reader starts on the UI thread, so that the
-                // meter's lines are handled there.
-                Task.Run(() => Call(form, "TimerElapsed", null, null)).Wait();
+                // The tick comes on the timer's thread; the reader starts on the UI thread, so that
+                // the meter's lines are handled there.
+                var tick = new System.Threading.Thread(() => Call(form, "TimerElapsed", null, null));
+                tick.Start();
+                tick.Join();
                 Assert.False(worker.IsBusy);
                 Application.DoEvents();
                 Assert.True(worker.IsBusy);
