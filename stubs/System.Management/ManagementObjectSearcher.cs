@@ -4,6 +4,7 @@
 // entity.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
@@ -47,40 +48,37 @@ namespace System.Management
             // Only a WHERE clause of the form property='value' is understood; WQL compares
             // strings without regard to case.
             var where = Regex.Match(Query.QueryString, @"\bwhere\s+(\w+)\s*=\s*'([^']*)'", RegexOptions.IgnoreCase);
-            using (var enumKey = Registry.LocalMachine.OpenSubKey(EnumKey))
+            var instances = from enumerator in SubKeyNames(EnumKey)
+                            from device in SubKeyNames(EnumKey + @"\" + enumerator)
+                            from instance in SubKeyNames(EnumKey + @"\" + enumerator + @"\" + device)
+                            select enumerator + @"\" + device + @"\" + instance;
+            foreach (var path in instances)
             {
-                foreach (var enumerator in enumKey?.GetSubKeyNames() ?? new string[0])
+                using (var instanceKey = Registry.LocalMachine.OpenSubKey(EnumKey + @"\" + path))
                 {
-                    using (var enumeratorKey = enumKey.OpenSubKey(enumerator))
+                    // WMI reports the instance path in upper case; Mono keeps key names in lower
+                    // case.
+                    var properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
                     {
-                        foreach (var device in enumeratorKey.GetSubKeyNames())
-                        {
-                            using (var deviceKey = enumeratorKey.OpenSubKey(device))
-                            {
-                                foreach (var instance in deviceKey.GetSubKeyNames())
-                                {
-                                    using (var instanceKey = deviceKey.OpenSubKey(instance))
-                                    {
-                                        // WMI reports the instance path in upper case; Mono keeps
-                                        // key names in lower case.
-                                        var properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
-                                        {
-                                            ["Name"] = instanceKey.GetValue("FriendlyName"),
-                                            ["PNPClass"] = instanceKey.GetValue("Class"),
-                                            ["DeviceID"] = (enumerator + @"\" + device + @"\" + instance).ToUpperInvariant()
-                                        };
-                                        if (!where.Success || string.Equals(properties[where.Groups[1].Value] as string, where.Groups[2].Value, StringComparison.OrdinalIgnoreCase))
-                                        {
-                                            collection.Add(new ManagementObject(properties));
-                                        }
-                                    }
-                                }
-                            }
-                        }
+                        ["Name"] = instanceKey.GetValue("FriendlyName"),
+                        ["PNPClass"] = instanceKey.GetValue("Class"),
+                        ["DeviceID"] = path.ToUpperInvariant()
+                    };
+                    if (!where.Success || string.Equals(properties[where.Groups[1].Value] as string, where.Groups[2].Value, StringComparison.OrdinalIgnoreCase))
+                    {
+                        collection.Add(new ManagementObject(properties));
                     }
                 }
             }
             return collection;
+        }
+
+        static string[] SubKeyNames(string path)
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey(path))
+            {
+                return key?.GetSubKeyNames() ?? new string[0];
+            }
         }
     }
 }
