@@ -71,10 +71,11 @@ namespace SimpleDosimeter.Tests
             settings.CurrentCell = settings[column, 0];
             settings.BeginEdit(true);
             settings.NotifyCurrentCellDirty(true);
-            typeof(DataGridView).GetField("isCurrentCellDirty", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(settings, true);
+            var dirty = typeof(DataGridView).GetField("isCurrentCellDirty", BindingFlags.Instance | BindingFlags.NonPublic);
+            dirty?.SetValue(settings, true);
             var validating = (DataGridViewCellValidatingEventArgs)Activator.CreateInstance(typeof(DataGridViewCellValidatingEventArgs), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { column, 0, text }, null);
             Call(form, "DataGridViewSettingsCellValidating", settings, validating);
-            typeof(DataGridView).GetField("isCurrentCellDirty", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(settings, false);
+            dirty?.SetValue(settings, false);
             if (validating.Cancel)
             {
                 return false;
