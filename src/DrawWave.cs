@@ -304,7 +304,8 @@ namespace SimpleDosimeter
                     new Point(0, pictureBox.Height),
                     new Point(pictureBox.Width, pictureBox.Height)
                 };
-                gra.FillPolygon(new SolidBrush(Color.FromArgb(255, 64, 64, 64)), pointBase);
+                SolidBrush brushBase = new SolidBrush(Color.FromArgb(255, 64, 64, 64));
+                gra.FillPolygon(brushBase, pointBase);
 
                 gra.DrawString(String.Format("{0, 10:F1}", 0), fnt, Brushes.White, margin * 2, height + margin / 2);
                 gra.DrawString(String.Format("{0, 10:F1}", dataSize), fnt, Brushes.White, pictureBox.Width - margin * 7 - margin / 4, height + margin / 2);
@@ -323,9 +324,12 @@ namespace SimpleDosimeter
 
                 penT.Dispose();
                 penL.Dispose();
+                brushBase.Dispose();
                 fnt.Dispose();
                 gra.Dispose();
 
+                // The replaced image is released here, as nothing else holds it.
+                pictureBox.Image?.Dispose();
                 pictureBox.Image = bmp;
             }
         }

@@ -527,32 +527,42 @@ namespace SimpleDosimeter
 				append = false;
 			}
 			// Shift_JIS is used so the Japanese header text is written in that encoding.
-			using (var streamWriter = new StreamWriter(filePath, append, Encoding.GetEncoding("shift_jis")))
+			try
 			{
-				if (!append)
+				using (var streamWriter = new StreamWriter(filePath, append, Encoding.GetEncoding("shift_jis")))
 				{
-					streamWriter.WriteLine("日時,線量 [mGy],線量率 [mGy/s],照射時間 [ms],パルス数");
-				}
-				if (measurementState == -1)
-				{
-					streamWriter.WriteLine($"{DateTime.Now.ToString("yyyy/M/d H:mm:ss")},,Over Range,,");
-				}
-				else
-				{
-					var doseRate = 0.0;
-					if (exposureTime > 0)
+					if (!append)
 					{
-						doseRate = totalDose * 1000 / exposureTime;
+						streamWriter.WriteLine("日時,線量 [mGy],線量率 [mGy/s],照射時間 [ms],パルス数");
 					}
-					if (timeSettings[configuration.selectedTime] > 100)
+					if (measurementState == -1)
 					{
-						streamWriter.WriteLine($"{DateTime.Now.ToString("yyyy/M/d H:mm:ss")},{totalDose.ToString("F3")},{doseRate.ToString("F3")},{exposureTime.ToString("F0")},{pulseCount.ToString()}");
+						streamWriter.WriteLine($"{DateTime.Now.ToString("yyyy/M/d H:mm:ss")},,Over Range,,");
 					}
 					else
 					{
-						streamWriter.WriteLine($"{DateTime.Now.ToString("yyyy/M/d H:mm:ss")},{totalDose.ToString("F3")},{doseRate.ToString("F3")},{exposureTime.ToString("F1")},{pulseCount.ToString()}");
+						var doseRate = 0.0;
+						if (exposureTime > 0)
+						{
+							doseRate = totalDose * 1000 / exposureTime;
+						}
+						if (timeSettings[configuration.selectedTime] > 100)
+						{
+							streamWriter.WriteLine($"{DateTime.Now.ToString("yyyy/M/d H:mm:ss")},{totalDose.ToString("F3")},{doseRate.ToString("F3")},{exposureTime.ToString("F0")},{pulseCount.ToString()}");
+						}
+						else
+						{
+							streamWriter.WriteLine($"{DateTime.Now.ToString("yyyy/M/d H:mm:ss")},{totalDose.ToString("F3")},{doseRate.ToString("F3")},{exposureTime.ToString("F1")},{pulseCount.ToString()}");
+						}
 					}
 				}
+			}
+			catch (Exception ex)
+			{
+				// A result that cannot be written, for example to a file held open by another
+				// program, is reported instead of being dropped. The box is shown after this sample
+				// is handled, because samples that arrive while it is open would save it again.
+				BeginInvoke((Action)(() => { MessageBox.Show(ex.Message, "結果の保存", MessageBoxButtons.OK, MessageBoxIcon.Error); }));
 			}
 		}
 

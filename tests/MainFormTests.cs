@@ -61,6 +61,32 @@ namespace SimpleDosimeter.Tests
         static string[] ResultFile() => File.ReadAllLines(Directory.GetFiles(AppFolder, "result_*.csv").Single(), ShiftJis);
 
         /// <summary>
+        /// Runs an action that may open a modal message box. The box is modal, so a timer on the
+        /// same thread reads and closes it. Returns its caption and text, or nulls if none opened.
+        /// </summary>
+        (string caption, string message) MessageBoxOf(Action action)
+        {
+            string caption = null, message = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                var box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != form);
+                if (box != null)
+                {
+                    timer.Stop();
+                    caption = box.Text;
+                    // The text of Mono's message box form.
+                    message = Get<string>(box, "msgbox_text");
+                    box.Close();
+                }
+            };
+            timer.Start();
+            action();
+            timer.Dispose();
+            return (caption, message);
+        }
+
+        /// <summary>
         /// Types text into a text cell of the settings grid and leaves it, calling the handlers as
         /// .NET's DataGridView does. Mono's grid keeps no dirty flag for NotifyCurrentCellDirty, so
         /// its field is set as well. Returns whether the text was taken.
@@ -201,6 +227,20 @@ namespace SimpleDosimeter.Tests
             // Without an end of exposure, a result is written after 10000 samples.
             ReceiveZeros(10000);
             Assert.Equal(3, ResultFile().Length);
+            // A result file that another program holds open: the result is still shown, the user
+            // is told, and the next result is written once the file is free. The notice is posted
+            // to the window, so it needs its handle, as in the running program.
+            var handle = form.Handle;
+            using (new FileStream(Directory.GetFiles(AppFolder, "result_*.csv").Single(), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Receive("600");
+                ReceiveZeros(100);
+                Assert.Equal(new[] { "0.078", "19.566", "4", "3" }, Results());
+                Assert.Equal("結果の保存", MessageBoxOf(Application.DoEvents).caption);
+            }
+            Receive("600");
+            ReceiveZeros(100);
+            Assert.Equal(4, ResultFile().Length);
         }
 
         [Fact]
@@ -364,24 +404,7 @@ namespace SimpleDosimeter.Tests
         [Fact]
         public void VersionShowsTheProductVersionAndCopyright()
         {
-            string caption = null, message = null;
-            // The message box is modal: a timer on the same thread reads and closes it.
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += (sender, e) =>
-            {
-                var box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != form);
-                if (box != null)
-                {
-                    timer.Stop();
-                    caption = box.Text;
-                    // The text of Mono's message box form.
-                    message = Get<string>(box, "msgbox_text");
-                    box.Close();
-                }
-            };
-            timer.Start();
-            Call(form, "ToolStripMenuItemVersionClick", null, EventArgs.Empty);
-            timer.Dispose();
+            var (caption, message) = MessageBoxOf(() => Call(form, "ToolStripMenuItemVersionClick", null, EventArgs.Empty));
             Assert.Equal("バージョン情報", caption);
             Assert.Equal(string.Join(Environment.NewLine, "SimpleDosimeter", "Version 1.0.0.0", "Copyright © 2026"), message);
         }
