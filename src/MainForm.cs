@@ -148,12 +148,12 @@ namespace SimpleDosimeter
 		{
 			ClearResult();
 			// The device is told to clear as well, so its state matches the reset totals.
-			WriteSerialPort("C\r\n");
+			WriteSerialPort(Constants.ClearCommand);
 		}
 
 		private void DeserializeConfiguration()
 		{
-			var appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\config.xml";
+			var appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Constants.ConfigurationFile;
 			if (File.Exists(appPath))
 			{
 				using (var streamReader = new StreamReader(appPath))
@@ -177,7 +177,7 @@ namespace SimpleDosimeter
 
 		private void SerializeConfiguration()
 		{
-			var appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\config.xml";
+			var appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + Constants.ConfigurationFile;
 			using (var streamWriter = new StreamWriter(appPath, false))
 			{
 				var serializer = new XmlSerializer(typeof(Configuration));
@@ -308,12 +308,12 @@ namespace SimpleDosimeter
 						if (e.ColumnIndex == 2)
 						{
 							configuration.beforeWaitTime = (int)waitTime;
-							WriteSerialPort("B," + waitTime + "\r\n");
+							WriteSerialPort(Constants.BeforeWaitTimeCommand + waitTime + "\r\n");
 						}
 						else
 						{
 							configuration.afterWaitTime = (int)waitTime;
-							WriteSerialPort("A," + waitTime + "\r\n");
+							WriteSerialPort(Constants.AfterWaitTimeCommand + waitTime + "\r\n");
 						}
 						// CellParsing runs after this handler and writes cellValue into the cell.
 						// The stored text therefore shows the clamped, reformatted value rather
@@ -332,7 +332,7 @@ namespace SimpleDosimeter
 						configuration.doseFactor[range] = doseFactor;
 						// Both range factors are always sent together, so the device receives the
 						// full pair even when only one changes.
-						WriteSerialPort("F," + configuration.doseFactor[0] + "," + configuration.doseFactor[1] + "\r\n");
+						WriteSerialPort(Constants.DoseFactorCommand + configuration.doseFactor[0] + "," + configuration.doseFactor[1] + "\r\n");
 						cellValue = doseFactor.ToString("F3");
 					}
 					else
@@ -611,9 +611,9 @@ namespace SimpleDosimeter
 						// The stored settings are pushed to the device on every open, because the
 						// device gets no other copy of them. "R\r\n" without a value asks for the
 						// current range, which comes back as an "R,n" line.
-						WriteSerialPort("A," + configuration.afterWaitTime + "\r\n");
-						WriteSerialPort("B," + configuration.beforeWaitTime + "\r\n");
-						WriteSerialPort("F," + configuration.doseFactor[0] + "," + configuration.doseFactor[1] + "\r\n");
+						WriteSerialPort(Constants.AfterWaitTimeCommand + configuration.afterWaitTime + "\r\n");
+						WriteSerialPort(Constants.BeforeWaitTimeCommand + configuration.beforeWaitTime + "\r\n");
+						WriteSerialPort(Constants.DoseFactorCommand + configuration.doseFactor[0] + "," + configuration.doseFactor[1] + "\r\n");
 						if (timeSettings[configuration.selectedTime] > 100)
 						{
 							dataCount = 1;
@@ -802,7 +802,7 @@ namespace SimpleDosimeter
 							// Accumulation stops until ClearResult sets the state back to 0.
 							measurementState = -1;
 						}
-						else if (data >= 0.18)
+						else if (data >= Constants.DoseThreshold)
 						{
 							doseRate = data * Constants.RangeFactor[range] * configuration.doseFactor[range];
 							// Each sample covers 1/dataCount ms, and doseRate is per second. So a
@@ -813,7 +813,7 @@ namespace SimpleDosimeter
 							// A pulse is counted only on a rising edge, when the previous sample
 							// was below 0.18. A run of samples above the threshold counts as one
 							// pulse.
-							if (volt < 0.18)
+							if (volt < Constants.DoseThreshold)
 							{
 								pulseCount++;
 							}
@@ -885,11 +885,11 @@ namespace SimpleDosimeter
 				{
 					// This exact text, including the line ending, is the clear message the device
 					// sends.
-					if (line == "C\r\n")
+					if (line == Constants.ClearCommand)
 					{
 						ClearResult();
 					}
-					if (line.IndexOf("R") == 0)
+					if (line.IndexOf(Constants.RangeCommand) == 0)
 					{
 						var split = line.Split(',');
 						if (split.Length == 2)
@@ -907,7 +907,7 @@ namespace SimpleDosimeter
 							}
 						}
 					}
-					if (line.IndexOf("L") == 0)
+					if (line.IndexOf(Constants.BatteryLevelCommand) == 0)
 					{
 						var split = line.Split(',');
 						if (split.Length == 2)
