@@ -66,23 +66,23 @@ namespace SimpleDosimeter
                 rate = doseRate;
                 dose = totalDose;
             }
-            int retry;
+            int samples;
             if (dataSize > 100)
             {
-                retry = 10;
+                samples = 10;
             }
             else
             {
-                retry = 1;
+                samples = 1;
             }
-            // With retry 10, the step from the previous reading is split into 10 linear samples.
+            // At 10 samples, the step from the previous reading is split into 10 linear samples.
             // For example, a rate going from 0.5 to 1.5 stores 0.6, 0.7 ... 1.5. Exposure time and
             // pulse count are copied unchanged into each.
-            for (int n = 1; n <= retry; n++)
+            for (int n = 1; n <= samples; n++)
             {
                 int index = dataCount % data.GetLength(1);
-                data[0, index] = rate + (doseRate - rate) / retry * n;
-                data[1, index] = dose + (totalDose - dose) / retry * n;
+                data[0, index] = rate + (doseRate - rate) / samples * n;
+                data[1, index] = dose + (totalDose - dose) / samples * n;
                 data[2, index] = exposureTime;
                 data[3, index] = pulseCount;
 
@@ -110,7 +110,7 @@ namespace SimpleDosimeter
                     int limit;
                     int index;
 
-                    double num = 0.0;
+                    double time = 0.0;
                     sw.WriteLine("時間 [ms],線量 [mGy],線量率 [mGy/s],照射時間 [ms],パルス数");
                     // Before wrapping, output starts at slot 0. After wrapping, dataCount -
                     // capacity is the next write slot, which holds the oldest sample. In 10-sample
@@ -149,15 +149,15 @@ namespace SimpleDosimeter
                             i = (index + 9) % data.GetLength(1);
                             // Columns are dose then rate, the reverse of the storage order in
                             // data[0] and data[1].
-                            sw.WriteLine(num.ToString("F0") + "," + data[1, i].ToString("F3") + "," + data[0, i].ToString("F3") + "," + data[2, i].ToString("F0") + "," + data[3, i].ToString("F0"));
+                            sw.WriteLine(time.ToString("F0") + "," + data[1, i].ToString("F3") + "," + data[0, i].ToString("F3") + "," + data[2, i].ToString("F0") + "," + data[3, i].ToString("F0"));
                             index += 10;
-                            num += 1.0;
+                            time += 1.0;
                         }
                         else
                         {
-                            sw.WriteLine(num.ToString("F1") + "," + data[1, i].ToString("F3") + "," + data[0, i].ToString("F3") + "," + data[2, i].ToString("F1") + "," + data[3, i].ToString("F0"));
+                            sw.WriteLine(time.ToString("F1") + "," + data[1, i].ToString("F3") + "," + data[0, i].ToString("F3") + "," + data[2, i].ToString("F1") + "," + data[3, i].ToString("F0"));
                             index++;
-                            num += 0.1;
+                            time += 0.1;
                         }
                         limit--;
                     }
@@ -265,16 +265,16 @@ namespace SimpleDosimeter
                         }
                         points[points.Length - 1] = new Point(pointX, pointY);
 
-                        int retry;
+                        int samples;
                         if (dataSize > 100)
                         {
-                            retry = 10;
+                            samples = 10;
                         }
                         else
                         {
-                            retry = 1;
+                            samples = 1;
                         }
-                        while (retry > 0)
+                        while (samples > 0)
                         {
                             index--;
                             // Wraps to the end of the ring buffer.
@@ -282,7 +282,7 @@ namespace SimpleDosimeter
                             {
                                 index = data.GetLength(1) - 1;
                             }
-                            retry--;
+                            samples--;
                         }
                         limit--;
                     }
