@@ -894,13 +894,13 @@ namespace SimpleDosimeter
 						var split = line.Split(',');
 						if (split.Length == 2)
 						{
-							if (int.TryParse(split[1].Trim(), out var temp))
+							if (int.TryParse(split[1].Trim(), out var newRange))
 							{
 								// The range must index doseFactor. Out-of-range values are
 								// ignored.
-								if (temp < configuration.doseFactor.Length)
+								if (newRange < configuration.doseFactor.Length)
 								{
-									range = temp;
+									range = newRange;
 									dataGridViewSettings[4, 0].Value = configuration.doseFactor[range].ToString("F3");
 									dataGridViewSettings[5, 0].Value = range;
 								}
@@ -912,14 +912,14 @@ namespace SimpleDosimeter
 						var split = line.Split(',');
 						if (split.Length == 2)
 						{
-							if (int.TryParse(split[1].Trim(), out var temp))
+							if (int.TryParse(split[1].Trim(), out var level))
 							{
-								if (temp <= Constants.OverThreshold.Length)
+								if (level <= Constants.OverThreshold.Length)
 								{
-									if (batteryLevel != temp)
+									if (batteryLevel != level)
 									{
 										var assembly = Assembly.GetExecutingAssembly();
-										batteryLevel = temp;
+										batteryLevel = level;
 										var bitmap = new Bitmap(assembly.GetManifestResourceStream("SimpleDosimeter.battery" + batteryLevel + ".bmp"));
 										// The bitmap is loaded from an embedded resource named by
 										// the level, so each level from 0 up to
