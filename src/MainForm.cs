@@ -372,7 +372,6 @@ namespace SimpleDosimeter
 
 		private void DataGridViewSettingsCellEndEdit(object sender, DataGridViewCellEventArgs e)
 		{
-			var dataGrid = (DataGridView)sender;
 			if (dataGridViewComboBox != null)
 			{
 				dataGridViewComboBox.SelectedIndexChanged -= DataGridViewComboBoxSelectedIndexChanged;
